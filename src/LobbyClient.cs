@@ -323,4 +323,10 @@ public class LobbyClient : NetworkBehaviour, ChromeTabActiveChecker.ChromeTabAct
         
         NetworkselectedSpawnPoint = 0; // FallBack
     }
+
+    // What Mirror's weaver generates for each SyncVar: the server sets it through these.
+    public bool NetworkreadyUp { get => readyUp; set => SetSyncVar(ref readyUp, value, nameof(OnReadyUp)); }
+    public string NetworkplayerName { get => playerName; set => SetSyncVar(ref playerName, value, nameof(playerNameChange)); }
+    public int NetworkselectedSpawnPoint { get => selectedSpawnPoint; set => SetSyncVar(ref selectedSpawnPoint, value, nameof(_Spawn)); }
+    public CharacterData._CharacterDataLight NetworkCharacterDataLight { get => CharacterDataLight; set => SetSyncVar(ref CharacterDataLight, value, nameof(OnModelChange)); }
 }

@@ -160,6 +160,7 @@ public class LobbyNetworkManager : NetworkManager
     public override void Start()
     {
         base.Start();
+        if (!Application.isBatchMode) StartClient();
     }
 
     private void Update()

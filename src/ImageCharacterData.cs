@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The character that an entry of the character display stands for.
+/// </summary>
+public class ImageCharacterData : MonoBehaviour
+{
+    public CharacterData characterData;
+}
