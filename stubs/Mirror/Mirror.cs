@@ -383,13 +383,15 @@ public static class NetworkClient
     public static NetworkConnection connection;
     public static NetworkIdentity localPlayer;
     internal static readonly ConcurrentQueue<(NetworkConnection, Message)> inbox = new ConcurrentQueue<(NetworkConnection, Message)>();
+    /// <summary>The connection being made or in use; what a closed earlier one still reports is dropped.</summary>
+    static NetworkConnection current;
 
     public static bool isConnected => connection != null;
 
     internal static void Connect(string address, int port)
     {
         active = true;
-        var conn = new NetworkConnection { tcp = new TcpClient() };
+        var conn = current = new NetworkConnection { tcp = new TcpClient() };
         new Thread(() =>
         {
             try { conn.tcp.Connect(address, port); }
@@ -403,7 +405,7 @@ public static class NetworkClient
     internal static void ConnectHost()
     {
         active = true;
-        connection = new NetworkConnection();
+        connection = current = new NetworkConnection();
         NetworkServer.inbox.Enqueue((connection, new Message { t = "connect" }));
         inbox.Enqueue((connection, new Message { t = "connect" }));
     }
@@ -458,7 +460,8 @@ public static class NetworkClient
 
     internal static void Update(NetworkManager manager)
     {
-        while (active && inbox.TryDequeue(out var item)) NetworkManager.Safely(() => Handle(manager, item.Item1, item.Item2));
+        while (active && inbox.TryDequeue(out var item))
+            if (item.Item1 == current) NetworkManager.Safely(() => Handle(manager, item.Item1, item.Item2));
         if (!isConnected || NetworkServer.active) return;
         foreach (var identity in NetworkIdentity.spawned.Values.Where(i => i.hasAuthority))
         {
