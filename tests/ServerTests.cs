@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Mirror;
 using UnityEngine;
@@ -48,6 +49,9 @@ public class ServerTests
         var wires = Enumerable.Range(0, 8).Select(_ => new Wire(port)).ToList();
         var last = PlayerOf(wires[7], 8);
         Assert.Equal("Player " + LobbyNetworkManager.PLAYERS.Last().connectionId, last.name);
+        var told = new List<LobbyNetworkManager.NetworkManagerEvents>();
+        HelperFunction.InvokeInterfaceMethod<LobbyNetworkManager.NetworkManagerEvents>(told.Add);
+        Assert.Equal(8, told.Count);
         using (var ninth = new Wire(port))
             Assert.True(Until(() => ninth.Closed) && LobbyNetworkManager.PLAYERS.Count == 8);
         wires.ForEach(w => w.Dispose());
