@@ -70,7 +70,7 @@ public class LobbyLeaderboard : NetworkBehaviour
     {
         leaderboard.Add(new LeaderboardEntry(scene, entries));
 
-        Debug.Log(leaderboard.First().minigameScene + ", " + leaderboard.First().playerPlacements.Length +
+        Debug.Log(leaderboard.Last().minigameScene + ", " + leaderboard.Last().playerPlacements.Length +
                   " players paticipated");
     }
 }

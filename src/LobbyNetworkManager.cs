@@ -18,8 +18,7 @@ public class LobbyNetworkManager : NetworkManager
 
     /// <summary>
     /// Server-side list of connections that received a player object. It is filled in
-    /// OnServerAddPlayer and emptied in OnServerDisconnect, and the full-lobby check and the idle
-    /// check read it.
+    /// OnServerAddPlayer and emptied in OnServerDisconnect, and the idle check reads it.
     /// </summary>
     public static List<NetworkConnection> PLAYERS { get; private set; } = new List<NetworkConnection>();
     private List<NetworkConnection> connectedUsers = new List<NetworkConnection>();
@@ -296,11 +295,12 @@ public class LobbyNetworkManager : NetworkManager
         {
             conn.Disconnect();
             Debug.LogWarning("User tried to connect mid game");
+            return;
         }
 
-        // Counts only connections that already have a player. With maxplayers 8 and 8 entries, the
-        // ninth connection is dropped.
-        if (PLAYERS.Count >= maxplayers)
+        // Counts every connection, the new one included. With maxplayers 8, the ninth connection is
+        // dropped.
+        if (NetworkServer.connections.Count > maxplayers)
         {
             conn.Disconnect();
             Debug.LogWarning("User tried to connect into full lobby");

@@ -61,12 +61,12 @@ public class LobbyUI : MonoBehaviour
     {
         REFERENCE.UI.CharacterDisplay.Display(true, obj =>
         {
-            // Throws if the local player has not spawned yet.
-            var gameObject = Mirror.NetworkClient.localPlayer.gameObject;
-            LobbyClient lobbyClient = gameObject.GetComponent<LobbyClient>();
             CharacterData._CharacterDataLight chara = new CharacterData._CharacterDataLight(
                 obj.GetComponent<ImageCharacterData>().characterData);
             CharacterData.currentSelectedCharacter = chara;
+            // Throws if the local player has not spawned yet.
+            var gameObject = Mirror.NetworkClient.localPlayer.gameObject;
+            LobbyClient lobbyClient = gameObject.GetComponent<LobbyClient>();
             lobbyClient.ChangeModel(chara);
 
             REFERENCE.UI.CharacterDisplay.Display(false);
@@ -100,16 +100,16 @@ public class LobbyUI : MonoBehaviour
             name = "Player";
         }
 
+        LobbyClient.playerNameStatic = name;
+        ExternStaticFunctions.WebGLMethod(() =>
+        {
+            ExternStaticFunctions.SaveToLocalStorage(LocalStorageKeys.LobbyClientPlayerName, name);
+        });
         try
         {
             var gameObject = Mirror.NetworkClient.localPlayer.gameObject;
             LobbyClient lobbyClient = gameObject.GetComponent<LobbyClient>();
             lobbyClient.changePlayerName(name);
-            LobbyClient.playerNameStatic = name;
-            ExternStaticFunctions.WebGLMethod(() =>
-            {
-                ExternStaticFunctions.SaveToLocalStorage(LocalStorageKeys.LobbyClientPlayerName, name);
-            });
         }
         catch (Exception e)
         {

@@ -149,6 +149,10 @@ public class PlayerMovementNoCamera : NetworkBehaviour
     private void FallingOff()
     {
         if(transform.position.y < -50)
+        {
+            characterController.enabled = false;
             gameObject.transform.position = new Vector3(0, 2, -20);
+            characterController.enabled = true;
+        }
     }
 }

@@ -418,6 +418,7 @@ public class RectTransform : Transform
 public class CharacterController : Component
 {
     public float stepOffset = 0.3f;
+    public bool enabled = true;
     public bool isGrounded;
 
     /// <summary>Moves by motion; the plane y = 0 is the ground for a move that reaches it from above.</summary>
