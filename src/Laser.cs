@@ -72,7 +72,7 @@ public class Laser : NetworkBehaviour
         LaserType = LaserMinigame.GetLaserRendererTypeByIndex(LaserData.laser_beam_type);
 
         // Unknown direction types fall back to PERPENDICULAR.
-        LaserBeamDirectionType = System.Linq.Enumerable.Contains(System.Linq.Enumerable.Cast<string>(ValidLaserBeamDirectionTypes),LaserData.laser_beam_direction_type) ? LaserData.laser_beam_direction_type : LASER_BEAM_PERPENDICULAR;
+        LaserBeamDirectionType = System.Linq.Enumerable.Contains(ValidLaserBeamDirectionTypes, LaserData.laser_beam_direction_type) ? LaserData.laser_beam_direction_type : LASER_BEAM_PERPENDICULAR;
 
         var LaserDirectionTuple = LaserMinigame.GetTupleOfPossibleLaserMovingDirections(LaserData.spawn.from,LaserData.spawn.to);
         LaserStartVector = LaserDirectionTuple.Item1;
