@@ -16,8 +16,6 @@ public class MultiplayerNetworkManager : NetworkManager
 		_networkManager = GetComponent<NetworkManager>();
 		REFERENCE.Network.NetworkManager = _networkManager;
 
-		var socket = GetComponent<SimpleWebTransport>();
-
 		var url = Application.absoluteURL;
 		Debug.Log("ABSOLUTE URL: " + url);
 	}

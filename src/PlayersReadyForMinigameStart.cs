@@ -38,9 +38,8 @@ public class PlayersReadyForMinigameStart : NetworkBehaviour
             
             foreach (var conn in LobbyNetworkManager.PLAYERS)
             {
-                var player = conn.identity.gameObject;
                 var miniGamePlayer = UnityEngine.Object.Instantiate(PrefabToPlace, new Vector3(2, 1, -47),
-                base.gameObject.transform.rotation);
+                gameObject.transform.rotation);
                 NetworkServer.ReplacePlayerForConnection(conn, miniGamePlayer, true);
             }
         }
