@@ -414,8 +414,8 @@ public static class NetworkClient
     {
         if (m.t != "spawn") return;
         var identity = NetworkIdentity.spawned[m.id];
-        (identity.isClient, identity.hasAuthority, identity.isLocalPlayer) = (true, m.owner, m.player);
-        if (m.player) localPlayer = identity;
+        identity.isClient = true;
+        Spawn(identity, m);
     }
 
     public static void Send(Message m)
